@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MagLockController;
+using ValviVik.ATR.MachineManagement.Hardware;
+using Xunit;
+
+namespace MagLockOneInterface.Tests
+{
+    // Each test starts the board stand-in on its own pseudo-terminal, for station 5.
+    public class SerialTests : IDisposable
+    {
+        readonly Board _board = new Board(5, Path.Combine(Path.GetTempPath(), "maglock-" + Guid.NewGuid().ToString("N")));
+
+        public void Dispose()
+        {
+            _board.Dispose();
+        }
+
+        List<string> OpenFrames()
+        {
+            return _board.Frames.Where(f => f.StartsWith("@05OD")).ToList();
+        }
+
+        [Fact]
+        public void IssueOpensTheDrawerAndTheDoorIsThenOpen()
+        {
+            using (var machine = Host.CreateMachine(1, 5, _board.LinkPath))
+            {
+                Assert.True(machine.Issue("1-3-12-1", 1, 0));
+                Assert.Equal(new[] { "@05OD031201" }, OpenFrames());
+                Assert.Equal(HardwareStatus.DoorOpen, machine.HardwareInterface.QueryStatus("1-3-12-1"));
+            }
+        }
+
+        [Fact]
+        public void ShorterBinsArePaddedPartByPart()
+        {
+            using (var machine = Host.CreateMachine(1, 5, _board.LinkPath))
+            {
+                Assert.True(machine.Issue("1-3-12", 1, 0));
+                Assert.True(machine.Issue("1-7", 1, 0));
+                Assert.Equal(new[] { "@05OD0312", "@05OD07" }, OpenFrames());
+            }
+        }
+
+        [Fact]
+        public void ReturnOpensItsDrawer()
+        {
+            using (var machine = Host.CreateMachine(1, 5, _board.LinkPath))
+            {
+                Assert.True(machine.Return("1-2-4-3", 1));
+                Assert.Equal(new[] { "@05OD020403" }, OpenFrames());
+            }
+        }
+
+        [Fact]
+        public void StockOpensOnlyTheMachinesCribBins()
+        {
+            using (var machine = Host.CreateMachine(1, 5, _board.LinkPath))
+            {
+                var stocked = machine.Stock(new Dictionary<string, int> { { "1-1-1-1", 4 }, { "2-1-2-1", 5 }, { "1-1-3-1", 6 } });
+
+                Assert.Equal(new Dictionary<string, int> { { "1-1-1-1", 4 }, { "1-1-3-1", 6 } }, stocked);
+                Assert.Equal(new[] { "@05OD010101", "@05OD010301" }, OpenFrames());
+            }
+        }
+
+        [Fact]
+        public void OpenAllOpensEachOfTheCribsBins()
+        {
+            using (var machine = Host.CreateMachine(1, 5, _board.LinkPath, "1-1-1-1", "1-2-1-1"))
+            {
+                var hardware = (MagLockOneMachineInterface)machine.HardwareInterface;
+
+                Assert.Equal(2, hardware.NumberOfOpenables);
+                Assert.True(hardware.OpenAll());
+                Assert.Equal(new[] { "@05OD010101", "@05OD020101" }, OpenFrames());
+            }
+        }
+    }
+}
