@@ -418,12 +418,11 @@ namespace MagLockOneInterface
                 }
                 else
                 {
-                    // On a parse failure the query still holds only the header with no line
-                    // ending. That header is still logged and sent below, and succeeded is then
-                    // set true by the send.
+                    // On a parse failure nothing is sent to the board.
                     succeeded = false;
                     MachineManager.GlobalManager.OnMachineError(CommonResources.ATRMessage.Unable_to_parse_bin_format,
                         new Exception("Bin Parsing Error"));
+                    return false;
                 }
 
                 //Log the request

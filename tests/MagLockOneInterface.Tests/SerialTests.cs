@@ -46,6 +46,22 @@ namespace MagLockOneInterface.Tests
         }
 
         [Fact]
+        public void UnparseableBinIsReportedAndNothingIsSent()
+        {
+            using (var machine = Host.CreateMachine(1, 5, _board.LinkPath))
+            {
+                Assert.True(machine.Issue("1-3-12-1", 1, 0));
+                bool issued = true;
+                string log = Host.Capture(() => issued = machine.Issue("1-1-2-3-4", 1, 0));
+
+                Assert.False(issued);
+                Assert.Contains("Unable to parse bin format", log);
+                Assert.DoesNotContain("Sending: @05OD", log);
+                Assert.Equal(new[] { "@05OD031201" }, OpenFrames());
+            }
+        }
+
+        [Fact]
         public void ReturnOpensItsDrawer()
         {
             using (var machine = Host.CreateMachine(1, 5, _board.LinkPath))
