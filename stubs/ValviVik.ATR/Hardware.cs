@@ -35,7 +35,6 @@ namespace ValviVik.ATR.Hardware
         bool IsBrowsable(string propertyName);
         bool IsMasked(string propertyName);
         bool IsReadOnly(string propertyName);
-        int? GetCribType();
     }
 
     public interface IProvideSettingsChoices

@@ -15,7 +15,7 @@ namespace ValviVik.ATR.MachineManagement.MachineSpecificBL
     public interface IMachine : IDisposable
     {
         void Initialize();
-        IMachineHardwareInterface HardwareInterface { get; set; }
+        IMachineHardwareInterface HardwareInterface { get; }
         int Crib { get; set; }
         IssueMode MachineIssueMode { get; }
         int CribType { get; }
