@@ -286,59 +286,69 @@ namespace MagLockOneInterface
 
                     StringBuilder sbInput = new StringBuilder();
                     //We will read from the buffer until we have a reply that is greater than 0 characters.
-                    for (int i = 0; i < 1000; i++)
-                    {                        
-                        //Receive Reply
-                        sbInput.Append(_port.ReadLine());
+                    try
+                    {
+                        for (int i = 0; i < 1000; i++)
+                        {                        
+                            //Receive Reply
+                            sbInput.Append(_port.ReadLine());
 
-                        string input = sbInput.ToString().Trim();
+                            string input = sbInput.ToString().Trim();
 
-                        //Log the Reply
-                        MachineManager.OnLogEvent(this, "Receiving: {0}", input);
+                            //Log the Reply
+                            MachineManager.OnLogEvent(this, "Receiving: {0}", input);
 
-                        if (input.Length > 0)
-                        {
-                            //Take the message made up from our response and break it down into parts that we can use.
-                            hardwareStatus = HardwareStatus.Busy;
-                            MagLockStatus status = new MagLockStatus(input);
-
-                            if (status.Status == StatusCode.WaitingForMaster1 || status.Status == StatusCode.WaitingForClose)
+                            if (input.Length > 0)
                             {
-                                hardwareStatus = HardwareStatus.DoorOpen;
+                                //Take the message made up from our response and break it down into parts that we can use.
+                                hardwareStatus = HardwareStatus.Busy;
+                                MagLockStatus status = new MagLockStatus(input);
 
-                                // WaitingForClose means the drawer has been opened. Clearing the
-                                // flag makes a later Idle reply read as DoorOpen rather than
-                                // Ready.
-                                if (status.Status == StatusCode.WaitingForClose)
-                                {
-                                    //Reset the global status for the next time around
-                                    _globalStatus = 0;
-                                }
-                                break;
-                            }
-                            else if (status.Status == StatusCode.Idle)
-                            {
-                                // _globalStatus is 1 right after an open command and is 0 only
-                                // after WaitingForClose was seen. So Idle means "opened and
-                                // already shut again" when the flag is 0, and "nothing happened
-                                // yet" when it is 1.
-                                if (_globalStatus == 0)
+                                if (status.Status == StatusCode.WaitingForMaster1 || status.Status == StatusCode.WaitingForClose)
                                 {
                                     hardwareStatus = HardwareStatus.DoorOpen;
+
+                                    // WaitingForClose means the drawer has been opened. Clearing the
+                                    // flag makes a later Idle reply read as DoorOpen rather than
+                                    // Ready.
+                                    if (status.Status == StatusCode.WaitingForClose)
+                                    {
+                                        //Reset the global status for the next time around
+                                        _globalStatus = 0;
+                                    }
+                                    break;
+                                }
+                                else if (status.Status == StatusCode.Idle)
+                                {
+                                    // _globalStatus is 1 right after an open command and is 0 only
+                                    // after WaitingForClose was seen. So Idle means "opened and
+                                    // already shut again" when the flag is 0, and "nothing happened
+                                    // yet" when it is 1.
+                                    if (_globalStatus == 0)
+                                    {
+                                        hardwareStatus = HardwareStatus.DoorOpen;
+                                    }
+                                    else
+                                    {
+                                        hardwareStatus = HardwareStatus.Ready;
+                                    }
+                                    break;
                                 }
                                 else
                                 {
-                                    hardwareStatus = HardwareStatus.Ready;
+                                    // An unhandled status code still stops reading after one reply and
+                                    // returns Busy.
+                                    break;
                                 }
-                                break;
-                            }
-                            else
-                            {
-                                // An unhandled status code still stops reading after one reply and
-                                // returns Busy.
-                                break;
                             }
                         }
+                    }
+                    catch (Exception ex)
+                    {
+                        // No reply within the read timeout, or a reply that can't be parsed: the
+                        // status is unknown, and the port is still closed below.
+                        MachineManager.OnLogEvent(this, "Serial Port Error: {0}\r\n{1}", ex.Message, ex.StackTrace);
+                        hardwareStatus = HardwareStatus.UnableToQuery;
                     }
                 }
 
@@ -386,15 +396,17 @@ namespace MagLockOneInterface
                 var bin = Utilities.BinOf(cribBin);
 
                 // Letters are removed before splitting, so a bin such as "A01-B02" becomes
-                // "01-02". int.Parse still throws on an empty part, such as from "A-1".
+                // "01-02". A part that is then not a number, such as the empty one from "A-1",
+                // is a parse failure.
                 bin = StripLetters(bin);
 
                 string[] cellParts = bin.Split(new char[] { '-' });
+                bool numeric = cellParts.All(p => int.TryParse(p, out _));
                 int binCol;
                 int binRow;
                 int binDrr;
 
-                if (cellParts.Length == 3)
+                if (numeric && cellParts.Length == 3)
                 {
                     binCol = int.Parse(cellParts[0]);
                     binRow = int.Parse(cellParts[1]);
@@ -404,14 +416,14 @@ namespace MagLockOneInterface
                     // sends "@05OD031201" and CR LF.
                     query.AppendFormat("{0:00}{1:00}{2:00}\r\n", binCol, binRow, binDrr);
                 }
-                else if (cellParts.Length == 2)
+                else if (numeric && cellParts.Length == 2)
                 {
                     binCol = int.Parse(cellParts[0]);
                     binRow = int.Parse(cellParts[1]);
 
                     query.AppendFormat("{0:00}{1:00}\r\n", binCol, binRow);
                 }
-                else if (cellParts.Length == 1)
+                else if (numeric && cellParts.Length == 1)
                 {
                     binCol = int.Parse(cellParts[0]);
                     query.AppendFormat("{0:00}\r\n", binCol);
@@ -458,9 +470,10 @@ namespace MagLockOneInterface
                 {
                     //Now we are going to go into a sleep loop wherein we will wait until the hardware reports that it is connected and ready
                     System.Threading.Thread.Sleep(500);
-                    // This loop has no upper bound. It keeps polling as long as the controller
-                    // reports an unhandled status code.
-                    while (QueryStatus(cribBin) == HardwareStatus.Busy)
+                    // Polling stops once the controller has reported an unhandled status code for
+                    // as long as the Timeout setting (the port's read timeout); the open then fails.
+                    var deadline = DateTime.Now.AddMilliseconds(_port.ReadTimeout);
+                    while (QueryStatus(cribBin) == HardwareStatus.Busy && DateTime.Now < deadline)
                     {
                         System.Threading.Thread.Sleep(_sleepTry);
                     }
@@ -532,14 +545,14 @@ namespace MagLockOneInterface
                 const int data = 5;
 
                 //compare a known value against the beginning of the
-                Valid = (msg[0] == '=');
+                Valid = Valid && (msg[0] == '=');
 
                 // Substring and int.Parse throw on replies shorter than 9 characters or with
-                // non-digit fields. QueryStatus does not catch these exceptions.
+                // non-digit fields. QueryStatus catches these and reports UnableToQuery.
                 CasCMasterNumber = int.Parse(msg.Substring(address, 2));
 
                 //equate this number with a command.
-                Valid = (msg.Substring(command, (data - 3)) == "RS");
+                Valid = Valid && (msg.Substring(command, (data - 3)) == "RS");
 
                 //in this way, you can use a switch statement to get logic applied dependent on the different commands that can be sent back
                 Status = (StatusCode)int.Parse(msg.Substring(data, 2));

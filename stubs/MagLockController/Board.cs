@@ -54,14 +54,17 @@ namespace MagLockController
             get { lock (_frames) return new List<string>(_frames); }
         }
 
-        // WaitingForOpen (5) for one second after a release, WaitingForClose (6) for two more, then Idle (0).
+        // How long a released drawer waits until it is opened.
+        public TimeSpan OpensAfter { get; set; } = TimeSpan.FromSeconds(1);
+
+        // WaitingForOpen (5) after a release until the drawer is opened, WaitingForClose (6) for two seconds more, then Idle (0).
         int Status
         {
             get
             {
                 if (_releasedAt == null) return 0;
                 var elapsed = DateTime.UtcNow - _releasedAt.Value;
-                return elapsed < TimeSpan.FromSeconds(1) ? 5 : elapsed < TimeSpan.FromSeconds(3) ? 6 : 0;
+                return elapsed < OpensAfter ? 5 : elapsed < OpensAfter + TimeSpan.FromSeconds(2) ? 6 : 0;
             }
         }
 

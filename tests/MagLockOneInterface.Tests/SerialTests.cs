@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MagLockController;
+using MagLockOneInterface.Properties;
+using ValviVik.ATR.MachineManagement;
 using ValviVik.ATR.MachineManagement.Hardware;
 using Xunit;
 
@@ -51,12 +53,36 @@ namespace MagLockOneInterface.Tests
             using (var machine = Host.CreateMachine(1, 5, _board.LinkPath))
             {
                 Assert.True(machine.Issue("1-3-12-1", 1, 0));
-                bool issued = true;
-                string log = Host.Capture(() => issued = machine.Issue("1-1-2-3-4", 1, 0));
+                bool issued = true, lettersOnlyPart = true;
+                string log = Host.Capture(() =>
+                {
+                    issued = machine.Issue("1-1-2-3-4", 1, 0);
+                    lettersOnlyPart = machine.Issue("1-A-1", 1, 0);
+                });
 
                 Assert.False(issued);
+                Assert.False(lettersOnlyPart);
                 Assert.Contains("Unable to parse bin format", log);
                 Assert.DoesNotContain("Sending: @05OD", log);
+                Assert.Equal(new[] { "@05OD031201" }, OpenFrames());
+            }
+        }
+
+        [Fact]
+        public void IssueFailsWhenTheBoardDoesNotAnswerOrTheDrawerIsNeverOpened()
+        {
+            ((Settings)Settings.Default.GetCribSettings(2, typeof(MagLockOneMachine))).Timeout = 1;
+            // The board answers station 5 only, so station 6's status query times out.
+            using (var machine = Host.CreateMachine(2, 6, _board.LinkPath))
+            {
+                Assert.False(machine.Issue("2-3-12-1", 1, 0));
+
+                // The port was closed after the timeout, so the board gets this open; the drawer
+                // stays in WaitingForOpen past the timeout.
+                MachineManager.GlobalManager.StationNumberProvider = c => 5;
+                machine.Crib = 2;
+                _board.OpensAfter = TimeSpan.FromSeconds(10);
+                Assert.False(machine.Issue("2-3-12-1", 1, 0));
                 Assert.Equal(new[] { "@05OD031201" }, OpenFrames());
             }
         }
