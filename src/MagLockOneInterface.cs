@@ -113,11 +113,11 @@ namespace MagLockOneInterface
             }
         }
 
-        public Dictionary<string, int> Stock(Dictionary<string, int> binQuanties)
+        public Dictionary<string, int> Stock(Dictionary<string, int> binQuantities)
         {
             // Only bins returned by StandardStock are considered. A bin goes into the result only
             // when its drawer actually opened.
-            var normalStocking = MachineManager.GlobalManager.StandardStock(binQuanties, Crib);
+            var normalStocking = MachineManager.GlobalManager.StandardStock(binQuantities, Crib);
             var remainingStocking = new Dictionary<string, int>();
 
             foreach (var kvp in normalStocking)
