@@ -404,17 +404,17 @@ namespace MagLockOneInterface
                 bool numeric = cellParts.All(p => int.TryParse(p, out _));
                 int binCol;
                 int binRow;
-                int binDrr;
+                int binDrawer;
 
                 if (numeric && cellParts.Length == 3)
                 {
                     binCol = int.Parse(cellParts[0]);
                     binRow = int.Parse(cellParts[1]);
-                    binDrr = int.Parse(cellParts[2]);
+                    binDrawer = int.Parse(cellParts[2]);
 
                     // Each part is padded to two digits. For example, bin "3-12-1" with station 5
                     // sends "@05OD031201" and CR LF.
-                    query.AppendFormat("{0:00}{1:00}{2:00}\r\n", binCol, binRow, binDrr);
+                    query.AppendFormat("{0:00}{1:00}{2:00}\r\n", binCol, binRow, binDrawer);
                 }
                 else if (numeric && cellParts.Length == 2)
                 {
