@@ -545,14 +545,14 @@ namespace MagLockOneInterface
                 const int data = 5;
 
                 //compare a known value against the beginning of the
-                Valid = Valid && (msg[0] == '=');
+                Valid = Valid && (msg[startStop] == '=');
 
                 // Substring and int.Parse throw on replies shorter than 9 characters or with
                 // non-digit fields. QueryStatus catches these and reports UnableToQuery.
                 CasCMasterNumber = int.Parse(msg.Substring(address, 2));
 
                 //equate this number with a command.
-                Valid = Valid && (msg.Substring(command, (data - 3)) == "RS");
+                Valid = Valid && (msg.Substring(command, data - command) == "RS");
 
                 //in this way, you can use a switch statement to get logic applied dependent on the different commands that can be sent back
                 Status = (StatusCode)int.Parse(msg.Substring(data, 2));
