@@ -139,7 +139,7 @@ namespace MagLockOneInterface.Properties {
                 return String.Empty;
             }
 
-            return GetPropertyCategories()[propertyName]; ;
+            return GetPropertyCategories()[propertyName];
         }
 
         static Dictionary<string, string> _propertyCategories = null;
